@@ -17,6 +17,7 @@ namespace KNmModalBD.ServiceReference {
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmModalWCF/AS_DataRequest", ReplyAction="http://kactus/IKNmModalWCF/AS_DataRequestResponse")]
         object AS_DataRequest(string ProviderName, object[] Data);
         
+        [System.ServiceModel.ServiceKnownType(typeof(object[]))]
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmModalWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmModalWCF/AS_GetProviderNamesResponse")]
         object AS_GetProviderNames();
         
