@@ -43,12 +43,9 @@ namespace KNmModalBD
                 if (result == null) return DBNull.Value;
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException tex)
             {
-                InicializaServer();
-                var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null) return DBNull.Value;
-                return result;
+                throw new COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -454,14 +451,9 @@ namespace KNmModalBD
                 pDataOUT = _out;
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException tex)
             {
-                InicializaServer();
-                object[] _out = null;
-                var _in = (object[]) pDataIN;
-                var result = com.EjecutarSQL(_in, out _out, out pStError);
-                pDataOUT = _out;
-                return result;
+                throw new COMException(tex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using KNmModalBD.ServiceReference;
 using Xunit;
 
 namespace KNmModalBD.Tests
@@ -105,13 +107,26 @@ namespace KNmModalBD.Tests
             using (var propio = new ServidorKactus())
             using (var modal = Ingresar(propio, "ana"))
             {
-                int recsOut;
+                int recsOut, errorCount;
                 object ownerData = null, parametros = DBNull.Value, dataOut;
                 string txtError;
                 propio.Reiniciar();
                 var ex = Assert.Throws<COMException>(() => modal.Generic(new object[] {"a"}, out dataOut));
                 Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
                 Assert.Empty((object[]) modal.AS_GetRecords("Nomina", -1, out recsOut, 0, "", ref parametros, ref ownerData));
+
+                // A call that the server ran but whose reply timed out is not sent again.
+                var campo = typeof(KNmModal).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance);
+                var canal = campo.GetValue(modal);
+                var perdida = DispatchProxy.Create<IKNmModalWCF, RespuestaPerdida>();
+                ((RespuestaPerdida) (object) perdida).Canal = canal;
+                campo.SetValue(modal, perdida);
+                ex = Assert.Throws<COMException>(() => modal.AS_ApplyUpdates("Nomina", "42", 0, out errorCount, ref ownerData));
+                Assert.Contains("TimeoutException", ex.Message);
+                Assert.Throws<COMException>(() => modal.EjecutarSQL(new object[] {"update"}, out dataOut, out txtError));
+                campo.SetValue(modal, canal);
+                Assert.Equal(new object[] {"42"},
+                    (object[]) modal.AS_GetRecords("Nomina", -1, out recsOut, 0, "", ref parametros, ref ownerData));
 
                 Assert.Equal(1, modal.ProgramLogin(new object[] {""}, out dataOut, out txtError));
                 propio.Reiniciar();
@@ -134,6 +149,18 @@ namespace KNmModalBD.Tests
             sinServidor.Set_Appserver("localhost", "1");
             Assert.Throws<COMException>(() => sinServidor.Generic(new object[] {"a"}, out dataOut));
             sinServidor.Dispose();
+        }
+    }
+
+    // Hands each call to the real channel, then loses its reply as a timeout does.
+    public class RespuestaPerdida : DispatchProxy
+    {
+        public object Canal;
+
+        protected override object Invoke(MethodInfo metodo, object[] argumentos)
+        {
+            metodo.Invoke(Canal, argumentos);
+            throw new TimeoutException();
         }
     }
 }
