@@ -250,13 +250,13 @@ namespace KNmModalBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException tex)
             {
                 p_data_out = 0;
                 p_txtError = tex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

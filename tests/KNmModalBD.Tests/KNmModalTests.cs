@@ -36,6 +36,12 @@ namespace KNmModalBD.Tests
                 Assert.Equal(1, modal.ProgramLogin(new object[] {""}, out dataOut, out txtError));
                 Assert.Null(dataOut);
                 Assert.Equal("Se requiere el usuario", txtError);
+
+                var sinServidor = new KNmModal();
+                sinServidor.Set_Appserver("localhost", "1");
+                Assert.Equal(1, sinServidor.ProgramLogin(new object[] {"ana"}, out dataOut, out txtError));
+                Assert.NotEmpty(txtError);
+                sinServidor.Dispose();
             }
         }
 
