@@ -20,8 +20,8 @@ namespace KNmModalBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount,
             ref object OwnerData)
@@ -463,7 +463,7 @@ namespace KNmModalBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             var result = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             if (result == 1)
             {
@@ -471,11 +471,11 @@ namespace KNmModalBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            var wrapper = new ServiceWrapper<IKNmModalWCF>(valueA, valueB);
+            g_host = host;
+            g_port = port;
+            var wrapper = new ServiceWrapper<IKNmModalWCF>(host, port);
             com = wrapper.Channel;
         }
 
@@ -505,7 +505,7 @@ namespace KNmModalBD
     [Guid("388F0610-FF5F-4C3E-9BC0-0455F9DB7F95")]
     public interface IKNmModal
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
