@@ -1,9 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using System.Security;
 using KactusDiscovery;
-using KNmModalBD;
 using KNmModalBD.ServiceReference;
 using Midas;
 
