@@ -234,9 +234,8 @@ namespace KNmModalBD
             try
             {
                 g_data_in = p_data_in;
-                var par_in = (object[]) p_data_in;
                 object[] par_out = null;
-                var result = com.ProgramLogin(par_in, out par_out, out p_txtError);
+                var result = com.ProgramLogin((object[]) p_data_in, out par_out, out p_txtError);
                 p_data_out = par_out;
                 return result;
             }
@@ -352,9 +351,8 @@ namespace KNmModalBD
         {
             try
             {
-                var _in = (object[]) pArrPrograma;
                 object[] _out = null;
-                com.BuscarPathProgramaArreglo(_in, pStParams, pStTipUsua, pStCodUsua, out _out);
+                com.BuscarPathProgramaArreglo((object[]) pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out _out);
                 pDataOUT = _out;
             }
             catch (FaultException ex)
@@ -379,9 +377,7 @@ namespace KNmModalBD
         {
             try
             {
-                var _in = (object[]) pDataIN;
-                var result = com.GenerarRMT(_in);
-                return result;
+                return com.GenerarRMT((object[]) pDataIN);
             }
             catch (FaultException ex)
             {
@@ -405,8 +401,7 @@ namespace KNmModalBD
         {
             try
             {
-                var _in = (object[]) pDataIN;
-                com.AsignaEmpresa(_in);
+                com.AsignaEmpresa((object[]) pDataIN);
             }
             catch (FaultException ex)
             {
@@ -430,9 +425,8 @@ namespace KNmModalBD
         {
             try
             {
-                var _in = (object[]) pDataIN;
                 object[] _out = null;
-                var result = com.EjecutarSQL(_in, out _out, out pStError);
+                var result = com.EjecutarSQL((object[]) pDataIN, out _out, out pStError);
                 pDataOUT = _out;
                 return result;
             }
@@ -444,8 +438,7 @@ namespace KNmModalBD
             {
                 InicializaServer();
                 object[] _out = null;
-                var _in = (object[]) pDataIN;
-                var result = com.EjecutarSQL(_in, out _out, out pStError);
+                var result = com.EjecutarSQL((object[]) pDataIN, out _out, out pStError);
                 pDataOUT = _out;
                 return result;
             }
