@@ -57,7 +57,7 @@ namespace KNmModalBD
             if (CommandText == null) CommandText = "";
             if (Params is DBNull) Params = "";
             object[] paramArray;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 paramArray = (object[]) Params;
             else
             {
