@@ -478,15 +478,13 @@ namespace KNmModalBD
         {
             if (com != null)
             {
+                if (((IClientChannel) com).State == CommunicationState.Faulted)
                 {
-                    if (((IClientChannel) com).State == CommunicationState.Faulted)
-                    {
-                        ((IClientChannel) com).Abort();
-                    }
-                    else
-                    {
-                        ((IClientChannel) com).Close();
-                    }
+                    ((IClientChannel) com).Abort();
+                }
+                else
+                {
+                    ((IClientChannel) com).Close();
                 }
             }
         }
